@@ -1,0 +1,23 @@
+using System.Windows.Threading;
+using SetACL_Studio.ACLEditor.Models;
+using SetACL_Studio.ACLEditor.Enums;
+using SetACL_Studio.Resources;
+using SetACL_Studio.ACLEditor.Mappings;
+using SetACL_Studio.ACLEditor.ValueConverters;
+
+namespace SetACL_Studio.ACLEditor.ViewModels
+{
+    /// <summary>
+    /// This class represents an ACE: a single user or group
+    /// and the permissions these have.
+    /// </summary>
+    public class ACEViewModelRegistry : ACEViewModel
+    {
+        // constructor
+        public ACEViewModelRegistry(ACLEditorViewModel aclVM, Dispatcher dispatcher, ACE ace, LevelOfDetail displayMode)
+            : base(aclVM, dispatcher, ace, displayMode)
+        {
+
+        }
+    }
+}
