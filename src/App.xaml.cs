@@ -337,7 +337,7 @@ namespace SetACL_Studio
                             Strings.Dialog_ApplicationError_UnhandledException_Heading2_GetTempFileName;
                     }
 
-                    modalWindowService.Show(Strings.Dialog_ApplicationError_Title, vm, canResize: true, canMinimize: false);
+                    modalWindowService.Show(Strings.Dialog_ApplicationError_Title, vm, hideMinMaxButtons: true, canResize: true);
                 }
             });
 

@@ -33,6 +33,25 @@ namespace SetACL_Studio
             SerializableDataContainer.Instance.StoreData(SerializationKeys.MainWindow_position_2, WindowPlacement.GetPlacement(this));
             SerializableDataContainer.Instance.StoreData(SerializationKeys.MainWindow_AppLogHeight, RowAppLog.Height.Value);
             SerializableDataContainer.Instance.StoreData(SerializationKeys.MainWindow_SystemExplorerWidth, ColumnSystemExplorer.Width.Value);
+
+            // column widths, read back by OnSourceInitialized
+            GridView gridViewAppLog = AppLog.View as GridView;
+            if (gridViewAppLog != null)
+            {
+                SerializableDataContainer.Instance.StoreData(SerializationKeys.MainWindow_AppLog_Column0Width, gridViewAppLog.Columns[0].ActualWidth);
+                SerializableDataContainer.Instance.StoreData(SerializationKeys.MainWindow_AppLog_Column1Width, gridViewAppLog.Columns[1].ActualWidth);
+                SerializableDataContainer.Instance.StoreData(SerializationKeys.MainWindow_AppLog_Column2Width, gridViewAppLog.Columns[2].ActualWidth);
+                SerializableDataContainer.Instance.StoreData(SerializationKeys.MainWindow_AppLog_Column3Width, gridViewAppLog.Columns[3].ActualWidth);
+            }
+            GridView gridViewACEs = SDEditor.ACLEditor.ACLEditorListView.View as GridView;
+            if (gridViewACEs != null)
+            {
+                SerializableDataContainer.Instance.StoreData(SerializationKeys.ACLEditor_ACEs_Column0Width, gridViewACEs.Columns[0].ActualWidth);
+                SerializableDataContainer.Instance.StoreData(SerializationKeys.ACLEditor_ACEs_Column1Width, gridViewACEs.Columns[1].ActualWidth);
+                SerializableDataContainer.Instance.StoreData(SerializationKeys.ACLEditor_ACEs_Column2Width, gridViewACEs.Columns[2].ActualWidth);
+                SerializableDataContainer.Instance.StoreData(SerializationKeys.ACLEditor_ACEs_Column3Width, gridViewACEs.Columns[3].ActualWidth);
+                SerializableDataContainer.Instance.StoreData(SerializationKeys.ACLEditor_ACEs_Column4Width, gridViewACEs.Columns[4].ActualWidth);
+            }
         }
 
         /// <summary>

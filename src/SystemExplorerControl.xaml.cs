@@ -52,6 +52,14 @@ namespace SetACL_Studio
 
         public void BringSelectedViewModelItemIntoView()
         {
+            // The message arrives on the thread that sent it (the restore thread); the tree can
+            // only be touched on its own thread.
+            if (!Dispatcher.CheckAccess())
+            {
+                Dispatcher.BeginInvoke(new System.Action(BringSelectedViewModelItemIntoView), System.Windows.Threading.DispatcherPriority.Background);
+                return;
+            }
+
             if (_viewModel == null)
                 return;
 

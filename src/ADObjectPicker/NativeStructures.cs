@@ -26,6 +26,46 @@ namespace SetACL_Studio.ADObjectPicker
     }
 
     /// <summary>
+    /// Filters for uplevel (Active Directory) scopes; a flag in flBothModes applies whether the
+    /// domain runs in mixed or native mode.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
+    internal struct DSOP_UPLEVEL_FILTER_FLAGS
+    {
+        public uint flBothModes;
+        public uint flMixedModeOnly;
+        public uint flNativeModeOnly;
+    }
+
+    /// <summary>
+    /// Filters of one scope: the uplevel part for Active Directory scopes, the downlevel part for
+    /// the computer, workgroup and NT4 domain scopes.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
+    internal struct DSOP_FILTER_FLAGS
+    {
+        public DSOP_UPLEVEL_FILTER_FLAGS Uplevel;
+        public uint flDownlevel;
+    }
+
+    /// <summary>
+    /// Passed to IDsObjectPicker.Initialize; the scope array and the attribute name array are
+    /// native blocks the caller allocates and frees. A null target computer means the local one.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    internal struct DSOP_INIT_INFO
+    {
+        public uint cbSize;
+        [MarshalAs(UnmanagedType.LPWStr)]
+        public string pwzTargetComputer;
+        public uint cDsScopeInfos;
+        public IntPtr aDsScopeInfos;
+        public uint flOptions;
+        public uint cAttributesToFetch;
+        public IntPtr apwzAttributeNames;
+    }
+
+    /// <summary>
     /// Read from the picker result buffer; layout must match the native selection entry exactly or
     /// later entries are read at wrong offsets.
     /// </summary>

@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
-using SetACL_Studio.Resources.Constants;
+using MessageIds = SetACL_Studio.Resources.Constants.MessageIds;
 using SetACL_Studio.Models;
 using SetACL_Studio.Helpers;
 

@@ -30,6 +30,12 @@ namespace SetACL_Studio.Helpers
         [DllImport("advapi32.dll")]
         internal static extern int RegCloseKey(nuint hKey);
 
+        [DllImport("advapi32.dll", CharSet = CharSet.Unicode)]
+        private static extern int RegRenameKey(nuint hKey, string lpSubKeyName, string lpNewKeyName);
+
+        [DllImport("advapi32.dll", CharSet = CharSet.Unicode)]
+        private static extern int RegDeleteTree(nuint hKey, string lpSubKey);
+
         [DllImport("advapi32.dll", CharSet=CharSet.Unicode)]
         private static extern int RegEnumKeyEx(nuint hkey, uint index, StringBuilder lpName, ref uint lpcbName, nint reserved, nint lpClass, nint lpcbClass, out long lpftLastWriteTime);
 
@@ -304,6 +310,134 @@ namespace SetACL_Studio.Helpers
             }
             CloseKey();
             return _apiError;
+        }
+
+        /// <summary>
+        /// Gives the handle of the hive in rootKey: the predefined handle locally, the connected
+        /// hive on a remote computer (the caller closes it through CloseRoot). Returns the Win32
+        /// result of the connection.
+        /// </summary>
+        private int OpenRoot(out nuint rootKey)
+        {
+            rootKey = _hive;
+            if (string.IsNullOrEmpty(_remoteComputer))
+            {
+                return 0;
+            }
+            return RegConnectRegistry(_remoteComputer, _hive, out rootKey);
+        }
+
+        /// <summary>
+        /// Closes a connected remote hive; predefined local handles stay open.
+        /// </summary>
+        private void CloseRoot(nuint rootKey)
+        {
+            if ((rootKey != UIntPtr.Zero) && (rootKey != _hive))
+            {
+                RegCloseKey(rootKey);
+            }
+        }
+
+        /// <summary>
+        /// Renames this key (the last element of its path) to newName, keeping its subkeys and
+        /// values. A failure is logged with the key's path and the system's error text.
+        /// </summary>
+        public bool Rename(string newName)
+        {
+            nuint rootKey;
+            _apiError = OpenRoot(out rootKey);
+            if (_apiError == 0)
+            {
+                nuint key;
+                _apiError = RegOpenKeyEx(rootKey, _subPath, 0, RegSAM.KeyWrite, out key);
+                if (_apiError == 0)
+                {
+                    // With no subkey name the key the handle refers to is the one renamed.
+                    _apiError = RegRenameKey(key, null, newName);
+                    RegCloseKey(key);
+                }
+                CloseRoot(rootKey);
+            }
+
+            if (_apiError != 0)
+            {
+                App.Messenger.NotifyColleagues(Resources.Constants.MessageIds.LogMessage, new LogItem(LogSeverities.Error, EventIDs.RenameFailed_2var, new string[] { Location, new Win32Exception(_apiError).Message }));
+                return false;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Deletes this key with all its subkeys and values. Returns 0 or the Win32 error, which
+        /// is also logged. A hive (no subpath) is never emptied: that returns access denied.
+        /// </summary>
+        public int Delete()
+        {
+            if (string.IsNullOrEmpty(_subPath))
+            {
+                return (int)WinAPI.NativeConstants.Win32ErrorCodes.ERROR_ACCESS_DENIED;
+            }
+
+            nuint rootKey;
+            _apiError = OpenRoot(out rootKey);
+            if (_apiError == 0)
+            {
+                // Given a subkey name, RegDeleteTree removes that key itself along with its tree.
+                _apiError = RegDeleteTree(rootKey, _subPath);
+                CloseRoot(rootKey);
+            }
+
+            if (_apiError != 0)
+            {
+                App.Messenger.NotifyColleagues(Resources.Constants.MessageIds.LogMessage, new LogItem(LogSeverities.Error, EventIDs.DeleteFailed_2var, new string[] { Location, new Win32Exception(_apiError).Message }));
+            }
+            return _apiError;
+        }
+
+        /// <summary>
+        /// Creates the subkey name below this key. Returns 0 or the Win32 error (also logged).
+        /// When a key of that name exists already it is only opened, which still returns 0 and
+        /// sets disposition to OpenedExistingKey.
+        /// </summary>
+        internal int CreateSubkey(string name, ref RegResult disposition)
+        {
+            string newSubPath = string.IsNullOrEmpty(_subPath) ? name : _subPath + "\\" + name;
+
+            nuint rootKey;
+            _apiError = OpenRoot(out rootKey);
+            if (_apiError == 0)
+            {
+                nuint newKey;
+                _apiError = RegCreateKeyEx(rootKey, newSubPath, 0, null, RegOption.NonVolatile, RegSAM.Read, null, out newKey, out disposition);
+                if (_apiError == 0)
+                {
+                    RegCloseKey(newKey);
+                }
+                CloseRoot(rootKey);
+            }
+
+            if (_apiError != 0)
+            {
+                App.Messenger.NotifyColleagues(Resources.Constants.MessageIds.LogMessage, new LogItem(LogSeverities.Error, EventIDs.CreateFailed_2var, new string[] { Location + "\\" + name, new Win32Exception(_apiError).Message }));
+            }
+            return _apiError;
+        }
+
+        /// <summary>
+        /// The key's path as the log shows it: "HKLM\SOFTWARE\X", with "\\PC\" before it for a
+        /// remote computer.
+        /// </summary>
+        private string Location
+        {
+            get
+            {
+                string location = string.IsNullOrEmpty(_subPath) ? _hiveName : _hiveName + "\\" + _subPath;
+                if (!string.IsNullOrEmpty(_remoteComputer))
+                {
+                    location = "\\\\" + _remoteComputer.TrimStart('\\') + "\\" + location;
+                }
+                return location;
+            }
         }
 
         public string HiveName

@@ -5,7 +5,7 @@ using SetACL_Studio.Resources;
 using SetACL_Studio.Helpers;
 using SetACL_Studio.ExplorerTreeView.Models;
 using SetACL_Studio.Models;
-using SetACL_Studio.Resources.Constants;
+using MessageIds = SetACL_Studio.Resources.Constants.MessageIds;
 using SetACLCOMLibrary;
 
 namespace SetACL_Studio.ACLEditor.Models

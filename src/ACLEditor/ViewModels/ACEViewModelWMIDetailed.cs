@@ -1,9 +1,6 @@
 using System.Windows.Threading;
 using SetACL_Studio.ACLEditor.Models;
-using SetACL_Studio.ACLEditor.Enums;
 using SetACL_Studio.Resources;
-using SetACL_Studio.ACLEditor.Mappings;
-using SetACL_Studio.ACLEditor.ValueConverters;
 
 namespace SetACL_Studio.ACLEditor.ViewModels
 {

@@ -650,8 +650,8 @@ namespace SetACL_Studio.ACLEditor.ViewModels
                 return;
             }
             
-            Debug.Assert(undoItem.Action == UndoActions.LatestSDRestore);
-            if (undoItem.Action != UndoActions.LatestSDRestore)
+            Debug.Assert(undoItem.Action == UndoAction.SD);
+            if (undoItem.Action != UndoAction.SD)
             {
                 throw new InvalidOperationException("RestoreSD does not accept actions of type " + undoItem.Action);
             }
@@ -890,11 +890,11 @@ namespace SetACL_Studio.ACLEditor.ViewModels
         public void OnNext(ObservableItem value)
         {
             Debug.Assert(value == ObservableItem.ACL_Changed 
-                || value == ObservableItem.Owner);
+                || value == ObservableItem.SD_Owner);
             
             switch (value)
             {
-                case ObservableItem.Owner:
+                case ObservableItem.SD_Owner:
                     OnPropertyChanged("Owner");
                     break;
 

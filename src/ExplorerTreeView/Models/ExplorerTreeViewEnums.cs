@@ -4,7 +4,7 @@ namespace SetACL_Studio.ExplorerTreeView.Models
     /// WMI is pinned to 11, so the numbers of other values must not shift it; a stored or compared
     /// number stays valid.
     /// </summary>
-    public enum ObjectTypes { Undefined, Filesystem, Services, Printers, Registry, Shares, WMI = 11 }
+    public enum ObjectTypes { Undefined, Filesystem, Services, Printers, Registry, Shares, Virtual, WMI = 11 }
 
     /// <summary>
     /// Icon shown for a tree node; the suffixed values are variants of their base type.

@@ -18,6 +18,15 @@ namespace SetACL_Studio.ExplorerTreeView.Models
     {
         private ServiceController _service;
 
+        /// <summary>
+        /// A root leaf shown under the service's display name; FullPath uses the service name.
+        /// </summary>
+        public ServiceObject(String remoteComputer, ServiceController service, IconTypes iconType)
+            : base(remoteComputer, service.DisplayName, iconType, ObjectTypes.Services, false, true)
+        {
+            this._service = service;
+        }
+
         public override String Name
         {
             get

@@ -6,6 +6,17 @@ namespace SetACL_Studio.ExplorerTreeView.Models
 {
     partial class VirtualObject : ObjectBase
     {
+        /// <summary>
+        /// A container without a counterpart in the system: a computer (level 1) or one of the
+        /// object kinds below it (level 2). Its name is its path; it is a root, so it is never
+        /// renamed or deleted.
+        /// </summary>
+        public VirtualObject(int treeLevel, string remoteComputer, string name, ObjectTypes objectType, IconTypes iconType)
+            : base(remoteComputer, name, iconType, objectType, true, true)
+        {
+            this.TreeLevel = treeLevel;
+        }
+
         #region Properties
 
         /// <summary>

@@ -13,7 +13,7 @@ using SetACL_Studio.ExplorerTreeView.Models;
 using SetACL_Studio.Helpers;
 using SetACL_Studio.Models;
 using SetACL_Studio.Resources;
-using SetACL_Studio.Resources.Constants;
+using MessageIds = SetACL_Studio.Resources.Constants.MessageIds;
 using SetACL_Studio.WinAPI;
 
 namespace SetACL_Studio.ExplorerTreeView.ViewModels
