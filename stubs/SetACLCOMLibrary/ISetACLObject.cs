@@ -25,9 +25,9 @@ namespace SetACLCOMLibrary
 
         public string TrusteeName { get; private set; }
         public string TrusteeSID { get; private set; }
-        public string Permissions { get; set; }
+        public string Permissions { get; private set; }
         public string ACEType { get; private set; }
-        public string Flags { get; set; }
+        public string Flags { get; private set; }
     }
 
     /// <summary>

@@ -380,6 +380,20 @@ namespace SetACLCOMLibrary
                 return WriteWMI(sd);
             }
 
+            // Owner and group are only written where they differ, as that needs more rights
+            RawSecurityDescriptor current;
+            if (ReadDescriptor(OwnerSecurityInformation | GroupSecurityInformation, out current) == 0)
+            {
+                if ((current.Owner != null) && current.Owner.Equals(_owner))
+                {
+                    components &= ~SDINFO.SD_OWNER;
+                }
+                if ((current.Group != null) && current.Group.Equals(_group))
+                {
+                    components &= ~SDINFO.SD_GROUP;
+                }
+            }
+
             // Inherited entries come from the parent again unless the ACL is protected
             if (!_daclProtected)
             {
@@ -634,14 +648,22 @@ namespace SetACLCOMLibrary
             if ((sdInfo & SDINFO.ACL_DACL) != 0)
             {
                 current.DiscretionaryAcl = _dacl;
-                ControlFlags flags = current.ControlFlags & ~ControlFlags.DiscretionaryAclProtected;
-                current.SetFlags(_daclProtected ? flags | ControlFlags.DiscretionaryAclProtected : flags);
+                ControlFlags flags = current.ControlFlags & ~(ControlFlags.DiscretionaryAclProtected | ControlFlags.DiscretionaryAclPresent);
+                if (_daclProtected)
+                    flags |= ControlFlags.DiscretionaryAclProtected;
+                if (_dacl != null)
+                    flags |= ControlFlags.DiscretionaryAclPresent;
+                current.SetFlags(flags);
             }
             if ((sdInfo & SDINFO.ACL_SACL) != 0)
             {
                 current.SystemAcl = _sacl;
-                ControlFlags flags = current.ControlFlags & ~ControlFlags.SystemAclProtected;
-                current.SetFlags(_saclProtected ? flags | ControlFlags.SystemAclProtected : flags);
+                ControlFlags flags = current.ControlFlags & ~(ControlFlags.SystemAclProtected | ControlFlags.SystemAclPresent);
+                if (_saclProtected)
+                    flags |= ControlFlags.SystemAclProtected;
+                if (_sacl != null)
+                    flags |= ControlFlags.SystemAclPresent;
+                current.SetFlags(flags);
             }
             return current;
         }

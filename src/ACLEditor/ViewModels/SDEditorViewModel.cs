@@ -890,7 +890,7 @@ namespace SetACL_Studio.ACLEditor.ViewModels
         public void OnNext(ObservableItem value)
         {
             Debug.Assert(value == ObservableItem.ACL_Changed 
-                || value == ObservableItem.SD_Owner);
+                || value == ObservableItem.SD_Owner || value == ObservableItem.SD_DACL_IsProtected || value == ObservableItem.SD_SACL_IsProtected);
             
             switch (value)
             {

@@ -512,6 +512,7 @@ namespace SetACL_Studio.ExplorerTreeView.ViewModels
                 if (matchingNode == null && MatchingNode(currentNode, searchPattern))
                 {
                     matchingNode = currentNode;
+                    if (treePositionMatching == 0) treePositionMatching = treePositionCounter;
                 }
             }
             else if (MatchingNode(currentNode, searchPattern))
@@ -527,6 +528,7 @@ namespace SetACL_Studio.ExplorerTreeView.ViewModels
                 if (matchingNode == null)
                 {
                     matchingNode = currentNode;
+                    if (treePositionMatching == 0) treePositionMatching = treePositionCounter;
                 }
             }
 
