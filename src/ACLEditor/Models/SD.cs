@@ -23,7 +23,7 @@ namespace SetACL_Studio.ACLEditor.Models
     /// </summary>
     public class SD : IObservable<ObservableItem>
     {
-        private readonly List<IObserver<ObservableItem>> _observers = new List<IObserver<ObservableItem>>();
+        private readonly ObservableItemObservers _observers = new ObservableItemObservers();
         private readonly SystemExplorerObject _object;
         private LevelOfDetail _levelOfDetail;
         private string _ownerName = "";
@@ -511,47 +511,12 @@ namespace SetACL_Studio.ACLEditor.Models
 
         public IDisposable Subscribe(IObserver<ObservableItem> observer)
         {
-            lock (_observers)
-            {
-                if (!_observers.Contains(observer))
-                {
-                    _observers.Add(observer);
-                }
-            }
-            return new Unsubscriber(_observers, observer);
+            return _observers.Subscribe(observer);
         }
 
         private void NotifyObservers(ObservableItem item)
         {
-            List<IObserver<ObservableItem>> observers;
-            lock (_observers)
-            {
-                observers = new List<IObserver<ObservableItem>>(_observers);
-            }
-            foreach (IObserver<ObservableItem> observer in observers)
-            {
-                observer.OnNext(item);
-            }
-        }
-
-        private class Unsubscriber : IDisposable
-        {
-            private readonly List<IObserver<ObservableItem>> _observers;
-            private readonly IObserver<ObservableItem> _observer;
-
-            public Unsubscriber(List<IObserver<ObservableItem>> observers, IObserver<ObservableItem> observer)
-            {
-                _observers = observers;
-                _observer = observer;
-            }
-
-            public void Dispose()
-            {
-                lock (_observers)
-                {
-                    _observers.Remove(_observer);
-                }
-            }
+            _observers.Notify(item);
         }
 
         #endregion

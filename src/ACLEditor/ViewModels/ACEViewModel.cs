@@ -89,6 +89,7 @@ namespace SetACL_Studio.ACLEditor.ViewModels
         /// </summary>
         private void PropagationChanged()
         {
+            if (!_aclVM.ACEs.Contains(this)) return; // rows no longer shown stay registered, but belong to no loaded ACL
             OnPropertyChanged("PropagationText");
 
             AddChangedACE();

@@ -29,7 +29,7 @@ namespace SetACL_Studio.ACLEditor.ViewModels
         private readonly SDEditorViewModel _sdVM;
         private readonly ACLType _aclType;
         private readonly ObservableCollection<ACEViewModel> _aces;
-        private readonly List<IObserver<ObservableItem>> _observers;
+        private readonly ObservableItemObservers _observers = new ObservableItemObservers();
 
         private bool _aclProtectionVisible;
         private bool _appliesToColumnVisible;
@@ -61,7 +61,6 @@ namespace SetACL_Studio.ACLEditor.ViewModels
             _sdVM = sdVM;
             _aclType = aclType;
             _aces = new ObservableCollection<ACEViewModel>();
-            _observers = new List<IObserver<ObservableItem>>();
             _overlayText = "";
             _readResult = ACLReturnCodes.Error;
         }
@@ -175,7 +174,7 @@ namespace SetACL_Studio.ACLEditor.ViewModels
 
         /// <summary>
         /// The ACL inherits from the parent. Setting it changes the ACL's protection and records
-        /// the ACL as changed.
+        /// the ACL as changed; an ACL not read completely is left as it is.
         /// </summary>
         public bool IsNotProtected
         {
@@ -189,7 +188,7 @@ namespace SetACL_Studio.ACLEditor.ViewModels
             }
             set
             {
-                if ((_sdVM.SD == null) || (value == IsNotProtected))
+                if (!ACLChangeable || (value == IsNotProtected))
                 {
                     return;
                 }
@@ -488,50 +487,12 @@ namespace SetACL_Studio.ACLEditor.ViewModels
 
         public IDisposable Subscribe(IObserver<ObservableItem> observer)
         {
-            lock (_observers)
-            {
-                if (!_observers.Contains(observer))
-                {
-                    _observers.Add(observer);
-                }
-            }
-            return new Unsubscriber(_observers, observer);
+            return _observers.Subscribe(observer);
         }
 
         private void NotifyObservers(ObservableItem item)
         {
-            List<IObserver<ObservableItem>> observers;
-            lock (_observers)
-            {
-                observers = new List<IObserver<ObservableItem>>(_observers);
-            }
-            foreach (IObserver<ObservableItem> observer in observers)
-            {
-                observer.OnNext(item);
-            }
-        }
-
-        /// <summary>
-        /// Removes its observer from the list when disposed.
-        /// </summary>
-        private class Unsubscriber : IDisposable
-        {
-            private readonly List<IObserver<ObservableItem>> _observers;
-            private readonly IObserver<ObservableItem> _observer;
-
-            public Unsubscriber(List<IObserver<ObservableItem>> observers, IObserver<ObservableItem> observer)
-            {
-                _observers = observers;
-                _observer = observer;
-            }
-
-            public void Dispose()
-            {
-                lock (_observers)
-                {
-                    _observers.Remove(_observer);
-                }
-            }
+            _observers.Notify(item);
         }
 
         #endregion
