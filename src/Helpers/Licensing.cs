@@ -24,11 +24,6 @@ namespace SetACL_Studio.Helpers
         private static DateTime _lastCheck = DateTime.MinValue;
 
         /// <summary>
-        /// Registry key below HKCU where first start and license key are stored.
-        /// </summary>
-        internal static string BaseKey = Constants.ProductBaseKey;
-
-        /// <summary>
         /// True if a stored license key was accepted by the licensing library. The key is checked
         /// again when the state was reset or the last check is older than the check interval.
         /// </summary>
@@ -99,7 +94,7 @@ namespace SetACL_Studio.Helpers
         /// </summary>
         public static void StoreSerial(string licenseKey)
         {
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(BaseKey))
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(Constants.ProductBaseKey))
             {
                 key.SetValue(Constants.LicenseValueName, licenseKey ?? "", RegistryValueKind.String);
             }
@@ -120,11 +115,11 @@ namespace SetACL_Studio.Helpers
         /// The time of the first start (UTC). Recorded the first time it is asked for; a stored
         /// value that cannot be read counts as a trial long over.
         /// </summary>
-        internal static DateTime FirstStart
+        private static DateTime FirstStart
         {
             get
             {
-                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(BaseKey))
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(Constants.ProductBaseKey))
                 {
                     object stored = key.GetValue(FirstStartValueName);
                     if (stored == null)
@@ -142,13 +137,6 @@ namespace SetACL_Studio.Helpers
                     return firstStart.ToUniversalTime();
                 }
             }
-            set
-            {
-                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(BaseKey))
-                {
-                    key.SetValue(FirstStartValueName, value.ToUniversalTime().ToString("o", CultureInfo.InvariantCulture), RegistryValueKind.String);
-                }
-            }
         }
 
         /// <summary>
@@ -158,7 +146,7 @@ namespace SetACL_Studio.Helpers
         private static void CheckLicense()
         {
             string licenseKey;
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(BaseKey))
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(Constants.ProductBaseKey))
             {
                 licenseKey = key.GetValue(Constants.LicenseValueName) as string;
             }

@@ -1,8 +1,10 @@
 /*
  * Tests of the licensing rules: the trial counted from the first start, and that no stored key
- * licenses the program (the licensing library stand-in refuses every key).
+ * licenses the program (the licensing library stand-in refuses every key). The tests set the
+ * first start by writing it where the program keeps it, and put back what was there.
  */
 using System;
+using System.Globalization;
 using Microsoft.Win32;
 using SetACL_Studio.Helpers;
 using SetACL_Studio.Resources;
@@ -10,25 +12,48 @@ using Xunit;
 
 namespace SetACL_Studio.Tests
 {
-    /// <summary>
-    /// Each test runs on its own registry key, deleted before and after.
-    /// </summary>
     public class LicensingTests : IDisposable
     {
-        private const string TestKey = @"Software\SetACL_Studio.Tests\Licensing";
+        private const string FirstStartValueName = "FirstStart";
+        private readonly object _firstStart;
+        private readonly object _licenseKey;
 
         public LicensingTests()
         {
-            Registry.CurrentUser.DeleteSubKeyTree(TestKey, false);
-            Licensing.BaseKey = TestKey;
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(Constants.ProductBaseKey))
+            {
+                _firstStart = key.GetValue(FirstStartValueName);
+                _licenseKey = key.GetValue(Constants.LicenseValueName);
+                key.DeleteValue(FirstStartValueName, false);
+                key.DeleteValue(Constants.LicenseValueName, false);
+            }
             Licensing.ResetLicenseState();
         }
 
         public void Dispose()
         {
-            Registry.CurrentUser.DeleteSubKeyTree(TestKey, false);
-            Licensing.BaseKey = Constants.ProductBaseKey;
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(Constants.ProductBaseKey))
+            {
+                Restore(key, FirstStartValueName, _firstStart);
+                Restore(key, Constants.LicenseValueName, _licenseKey);
+            }
             Licensing.ResetLicenseState();
+        }
+
+        private static void Restore(RegistryKey key, string name, object value)
+        {
+            if (value == null)
+                key.DeleteValue(name, false);
+            else
+                key.SetValue(name, value);
+        }
+
+        private static void SetFirstStart(DateTime firstStart)
+        {
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(Constants.ProductBaseKey))
+            {
+                key.SetValue(FirstStartValueName, firstStart.ToString("o", CultureInfo.InvariantCulture));
+            }
         }
 
         [Fact]
@@ -43,7 +68,7 @@ namespace SetACL_Studio.Tests
         [Fact]
         public void PastTrialDays_NeitherLicensedNorUnrestricted()
         {
-            Licensing.FirstStart = DateTime.UtcNow.AddDays(-Constants.TrialDays).AddMinutes(-1);
+            SetFirstStart(DateTime.UtcNow.AddDays(-Constants.TrialDays).AddMinutes(-1));
 
             Assert.False(Licensing.InTrialPeriod);
             Assert.Equal(0, Licensing.TrialDaysLeft);
@@ -54,12 +79,12 @@ namespace SetACL_Studio.Tests
         [Fact]
         public void StoredKey_DoesNotLicense()
         {
-            Licensing.FirstStart = DateTime.UtcNow.AddDays(-Constants.TrialDays - 1);
+            SetFirstStart(DateTime.UtcNow.AddDays(-Constants.TrialDays - 1));
 
             Licensing.StoreSerial("ABCDE-12345-FGHIJ-67890");
             Licensing.ResetLicenseState();
 
-            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(TestKey))
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(Constants.ProductBaseKey))
             {
                 Assert.Equal("ABCDE-12345-FGHIJ-67890", key.GetValue(Constants.LicenseValueName));
             }
