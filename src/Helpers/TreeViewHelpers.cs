@@ -39,7 +39,7 @@ namespace SetACL_Studio.Helpers
                 if (--remaining == 0)
                     return item;
 
-                TreeViewItem found = FindRow(item, ref remaining);
+                TreeViewItem found = item.IsExpanded ? FindRow(item, ref remaining) : null;
                 if (found != null)
                     return found;
             }

@@ -48,12 +48,13 @@ namespace SetACL_Studio.WinAPI
         private static extern bool SetWindowPlacement(IntPtr hWnd, [In] ref WINDOWPLACEMENT lpwndpl);
 
         [DllImport("user32.dll")]
-        private static extern bool GetWindowPlacement(IntPtr hWnd, out WINDOWPLACEMENT lpwndpl);
+        private static extern bool GetWindowPlacement(IntPtr hWnd, ref WINDOWPLACEMENT lpwndpl);
 
         public static WINDOWPLACEMENT GetPlacement(Window window)
         {
-            WINDOWPLACEMENT placement;
-            GetWindowPlacement(new WindowInteropHelper(window).Handle, out placement);
+            WINDOWPLACEMENT placement = new WINDOWPLACEMENT();
+            placement.length = Marshal.SizeOf(typeof(WINDOWPLACEMENT));
+            GetWindowPlacement(new WindowInteropHelper(window).Handle, ref placement);
             return placement;
         }
 

@@ -647,7 +647,7 @@ namespace SetACLCOMLibrary
             }
             if ((sdInfo & SDINFO.ACL_DACL) != 0)
             {
-                current.DiscretionaryAcl = _dacl;
+                current.DiscretionaryAcl = _daclProtected ? _dacl : WithInheritedEntries(_dacl, current.DiscretionaryAcl);
                 ControlFlags flags = current.ControlFlags & ~(ControlFlags.DiscretionaryAclProtected | ControlFlags.DiscretionaryAclPresent);
                 if (_daclProtected)
                     flags |= ControlFlags.DiscretionaryAclProtected;
@@ -657,7 +657,7 @@ namespace SetACLCOMLibrary
             }
             if ((sdInfo & SDINFO.ACL_SACL) != 0)
             {
-                current.SystemAcl = _sacl;
+                current.SystemAcl = _saclProtected ? _sacl : WithInheritedEntries(_sacl, current.SystemAcl);
                 ControlFlags flags = current.ControlFlags & ~(ControlFlags.SystemAclProtected | ControlFlags.SystemAclPresent);
                 if (_saclProtected)
                     flags |= ControlFlags.SystemAclProtected;
@@ -671,6 +671,22 @@ namespace SetACLCOMLibrary
         private RawAcl GetRawAcl(SDINFO acl)
         {
             return (acl == SDINFO.ACL_SACL) ? _sacl : _dacl;
+        }
+
+        /// <summary>
+        /// The explicit entries to write followed by the entries the namespace inherits now: SetSD
+        /// takes the whole descriptor, as GetSD gave it, so that nothing inherited is lost.
+        /// </summary>
+        private static RawAcl WithInheritedEntries(RawAcl acl, RawAcl currentAcl)
+        {
+            if ((acl != null) && (currentAcl != null))
+            {
+                foreach (GenericAce ace in InheritedEntries(currentAcl))
+                {
+                    acl.InsertAce(acl.Count, ace);
+                }
+            }
+            return acl;
         }
 
         private static RawAcl ExplicitEntries(RawAcl acl)
@@ -756,10 +772,15 @@ namespace SetACLCOMLibrary
         /// <summary>
         /// The object name the security API wants: registry paths name the hive as MACHINE,
         /// USERS, CURRENT_USER or CLASSES_ROOT (HKCC is the current hardware profile under
-        /// MACHINE); all other paths stay as they are.
+        /// MACHINE); a drive or share root of the file system ("C:", "\\PC\C$") gets its backslash,
+        /// as "C:" alone is the drive's current directory; all other paths stay as they are.
         /// </summary>
         internal static string ToApiPath(string path, int objectType)
         {
+            if (objectType == TypeFile)
+            {
+                return (path.EndsWith(":") || (path.StartsWith(@"\\") && (path.Split('\\').Length == 4))) ? path + "\\" : path;
+            }
             if (objectType != TypeRegistry)
             {
                 return path;

@@ -241,7 +241,13 @@ namespace SetACL_Studio.ACLEditor.ViewModels
             {
                 OverlayText = Strings.ACLEditor_Overlay_Loading;
 
-                _readResult = sd.ReadSD(_aclType);
+                ACLReturnCodes readResult = sd.ReadSD(_aclType);
+                if (sd != _sdVM.SD)
+                {
+                    // Another object was selected while this one was read: its load shows it
+                    return false;
+                }
+                _readResult = readResult;
                 _sdRead = sd;
             }
 
@@ -372,7 +378,7 @@ namespace SetACL_Studio.ACLEditor.ViewModels
             }
 
             ACL acl = sd.GetACL(_aclType);
-            if (acl.IsNull)
+            if (acl.IsNull && (acl.ACEs.Count == 0))
             {
                 OverlayText = (_aclType == ACLType.DACL) ? Strings.ACLEditor_Overlay_NullDacl : Strings.ACLEditor_Overlay_NullSacl;
             }

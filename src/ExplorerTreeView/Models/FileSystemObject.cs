@@ -47,6 +47,21 @@ namespace SetACL_Studio.ExplorerTreeView.Models
         }
 
         /// <summary>
+        /// Reads the folder like Children (marking it denied or unavailable), but keeps nothing:
+        /// the first expand reads the folder as it is then, with a folder just created in it or
+        /// under the new path after a rename.
+        /// </summary>
+        public override bool HasChildren
+        {
+            get
+            {
+                bool hasChildren = base.HasChildren;
+                _children = null;
+                return hasChildren;
+            }
+        }
+
+        /// <summary>
         /// Folders (containers; Folder_Link for junctions and symbolic links) and files of this
         /// folder, read on first access and kept until DeleteChildren. On access denied the
         /// object is marked so and the list stays empty; on any other error it is marked

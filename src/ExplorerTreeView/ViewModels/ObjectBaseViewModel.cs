@@ -1532,6 +1532,9 @@ namespace SetACL_Studio.ExplorerTreeView.ViewModels
                             readdDummy = true;
                         }
 
+                        // As in ReLoadChildren: removed nodes ignore undo messages; a live node of
+                        // the same path handles them.
+                        foreach (var child in _children) child.MarkSubtreeAsGarbageCollectable();
                         _children.Clear();
                         // Resetting the count lets the next LoadChildren run again.
                         LoadedChildCount = 0;
