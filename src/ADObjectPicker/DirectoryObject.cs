@@ -2,8 +2,6 @@
  * DirectoryObject: one object the user selected in the directory object picker, with the
  * attributes the dialog was asked to fetch.
  */
-using System;
-
 namespace SetACL_Studio.ADObjectPicker
 {
     /// <summary>

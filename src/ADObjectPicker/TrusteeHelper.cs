@@ -2,7 +2,6 @@
  * TrusteeHelper: conversions of trustee identities, used where the directory object picker hands
  * back a SID in its binary form.
  */
-using System;
 using System.Security.Principal;
 
 namespace SetACL_Studio.Helpers

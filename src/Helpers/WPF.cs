@@ -2,7 +2,6 @@
  * Helpers for waiting on the UI thread without freezing it: waiting for an event while the
  * dispatcher keeps processing its queue, and processing the queue once.
  */
-using System;
 using System.Threading;
 using System.Windows.Threading;
 

@@ -11,7 +11,6 @@ namespace SetACL_Studio.ViewModels
 {
     public class EnterLicenseKeyViewModel : ClosableViewModel
     {
-        private readonly Dispatcher _dispatcher;
         private string _licenseKey;
         private bool _clickedOK;
 
@@ -21,8 +20,6 @@ namespace SetACL_Studio.ViewModels
             {
                 throw new ArgumentNullException("dispatcher");
             }
-
-            _dispatcher = dispatcher;
         }
 
         /// <summary>

@@ -1,7 +1,8 @@
 /*
  * File system operations of the explorer tree through kernel32: rename (move), create a directory
- * and delete a file or a directory tree. Each returns the Win32 result so the caller can show an
- * error, and logs a failed rename or delete with the path and the system's error text.
+ * and delete a file or a directory tree. Each returns its result (success for a rename, else the
+ * Win32 error) so the caller can show an error, and logs a failed rename or delete with the path
+ * and the system's error text.
  */
 using System;
 using System.ComponentModel;

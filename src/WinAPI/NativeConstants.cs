@@ -9,7 +9,6 @@ namespace SetACL_Studio.WinAPI
         {
             ERROR_SUCCESS = 0,
             ERROR_FILE_NOT_FOUND = 2,
-            ERROR_PATH_NOT_FOUND = 3,
             ERROR_ACCESS_DENIED = 5,
             ERROR_ALREADY_EXISTS = 183
         }

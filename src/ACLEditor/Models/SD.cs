@@ -55,17 +55,6 @@ namespace SetACL_Studio.ACLEditor.Models
 
         #region Properties
 
-        /// <summary>
-        /// The object the SD belongs to.
-        /// </summary>
-        public SystemExplorerObject Object
-        {
-            get
-            {
-                return _object;
-            }
-        }
-
         public string OwnerName
         {
             get

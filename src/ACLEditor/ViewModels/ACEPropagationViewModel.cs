@@ -5,7 +5,6 @@
  */
 using System.Collections.Generic;
 using SetACL_Studio.ACLEditor.Models;
-using SetACL_Studio.Helpers;
 using MessageIds = SetACL_Studio.Resources.Constants.MessageIds;
 using Strings = SetACL_Studio.Resources.Strings;
 
@@ -21,13 +20,11 @@ namespace SetACL_Studio.ACLEditor.ViewModels
         private const Propagation ModeFlags = Propagation.ContainerInherit | Propagation.ObjectInherit | Propagation.InheritOnly;
 
         private readonly ACE _ace;
-        private readonly LevelOfDetail _levelOfDetail;
         private readonly List<KeyValuePair<PropagationModes, string>> _propagationChoices;
 
         protected ACEPropagationViewModel(ACE ace, LevelOfDetail levelOfDetail)
         {
             _ace = ace;
-            _levelOfDetail = levelOfDetail;
 
             _propagationChoices = new List<KeyValuePair<PropagationModes, string>>();
             foreach (KeyValuePair<PropagationModes, Propagation> mode in Modes)
@@ -123,14 +120,6 @@ namespace SetACL_Studio.ACLEditor.ViewModels
             get
             {
                 return ModeToText(PropagationMode);
-            }
-        }
-
-        public LevelOfDetail LevelOfDetail
-        {
-            get
-            {
-                return _levelOfDetail;
             }
         }
 

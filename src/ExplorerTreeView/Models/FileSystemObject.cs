@@ -64,7 +64,7 @@ namespace SetACL_Studio.ExplorerTreeView.Models
         /// <summary>
         /// Folders (containers; Folder_Link for junctions and symbolic links) and files of this
         /// folder, read on first access and kept until DeleteChildren. On access denied the
-        /// object is marked so and the list stays empty; on any other error it is marked
+        /// object is marked so and the list stays empty; on an I/O or path error it is marked
         /// unavailable.
         /// </summary>
         public override List<ObjectBase> Children
