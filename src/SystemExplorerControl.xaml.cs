@@ -8,6 +8,7 @@
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Media;
 using SetACL_Studio.ExplorerTreeView.Models;
 using SetACL_Studio.ExplorerTreeView.ViewModels;
 using SetACL_Studio.Helpers;
@@ -48,6 +49,21 @@ namespace SetACL_Studio
             _viewModel.SelectedItem = (ObjectBaseViewModel)e.NewValue;
 
             e.Handled = true;
+        }
+
+        private void OnTreeContextMenuOpening(object sender, ContextMenuEventArgs e)
+        {
+            // A node whose menu is off opens none; unhandled, WPF would open the menu of the
+            // nearest tree item above it, with that item's data.
+            var element = e.OriginalSource as DependencyObject;
+            while (element != null && !(element is TreeViewItem))
+            {
+                element = element is Visual ? VisualTreeHelper.GetParent(element) : LogicalTreeHelper.GetParent(element);
+            }
+            if (element != null && !ContextMenuService.GetIsEnabled(element))
+            {
+                e.Handled = true;
+            }
         }
 
         public void BringSelectedViewModelItemIntoView()

@@ -1,8 +1,8 @@
 /*
  * Type-ahead for the explorer tree: text typed into a tree view whose DataContext is an
  * ISearchableTree selects the next visible node whose name starts with the typed text, searching
- * from the selected node, and scrolls that node into view. Keys typed shortly after each other
- * form one search text; after a pause a new search text starts.
+ * from the selected node, scrolls that node into view and gives it keyboard focus. Keys typed
+ * shortly after each other form one search text; after a pause a new search text starts.
  */
 using System;
 using System.Windows;
@@ -110,7 +110,12 @@ namespace SetACL_Studio.Attached_Behaviors
             if (match == null) return;
 
             match.IsSelected = true;
-            TreeViewHelpers.BringIntoView(treeView, row);
+            TreeViewItem item = TreeViewHelpers.BringIntoView(treeView, row);
+            if (item != null)
+            {
+                // The arrow keys go on from the match.
+                item.Focus();
+            }
         }
     }
 }

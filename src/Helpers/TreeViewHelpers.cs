@@ -9,16 +9,19 @@ namespace SetACL_Studio.Helpers
 {
     public static class TreeViewHelpers
     {
-        public static void BringIntoView(TreeView treeView, int row)
+        /// <summary>
+        /// Returns the row's tree item, or null when it has none.
+        /// </summary>
+        public static TreeViewItem BringIntoView(TreeView treeView, int row)
         {
             if (treeView == null || row < 1)
-                return;
+                return null;
 
             treeView.UpdateLayout();
             int remaining = row;
             TreeViewItem item = FindRow(treeView, ref remaining);
             if (item == null)
-                return;
+                return null;
 
             // Only the item's own row, not its expanded children.
             var header = item.Template != null ? item.Template.FindName("PART_Header", item) as FrameworkElement : null;
@@ -26,6 +29,7 @@ namespace SetACL_Studio.Helpers
                 header.BringIntoView();
             else
                 item.BringIntoView();
+            return item;
         }
 
         private static TreeViewItem FindRow(ItemsControl parent, ref int remaining)

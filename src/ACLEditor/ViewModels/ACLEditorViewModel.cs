@@ -257,6 +257,9 @@ namespace SetACL_Studio.ACLEditor.ViewModels
             OnPropertyChanged("IsNotProtected");
             NotifyObservers(ObservableItem.ACL_Changed);
 
+            // The commands' states depend on what was read; WPF asks them again only on input.
+            RunOnDispatcher(CommandManager.InvalidateRequerySuggested);
+
             return _readResult == ACLReturnCodes.Success;
         }
 

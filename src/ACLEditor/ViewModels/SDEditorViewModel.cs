@@ -307,6 +307,8 @@ namespace SetACL_Studio.ACLEditor.ViewModels
                     //Create Model
                     _sd = new SD(_selectedObject, LevelOfDetail);
                     _sd.Subscribe(this);
+                    // Empty until the read below sets it, so a failed read shows no stale owner.
+                    OnPropertyChanged("Owner");
 
                     //Access ACE List
                     ACLEditorViewModel currentVM = GetACLVM(_aclTypeDisplayed);
@@ -640,7 +642,7 @@ namespace SetACL_Studio.ACLEditor.ViewModels
         }
         
         /// <summary>
-        /// Only LatestSDRestore items are accepted; other kinds fail the debug assert and then
+        /// Only UndoAction.SD items are accepted; other kinds fail the debug assert and then
         /// throw in release builds.
         /// </summary>
         public void RestoreSD(UndoItem undoItem)

@@ -79,12 +79,6 @@ namespace SetACL_Studio.ExplorerTreeView.Models
                 // Filled first and stored at the end, so a reader on another thread never sees a
                 // half-filled list.
                 List<ObjectBase> children = new List<ObjectBase>();
-                if (!IsContainer)
-                {
-                    _children = children;
-                    return _children;
-                }
-
                 try
                 {
                     // The trailing backslash makes "C:" the drive's root, not its current

@@ -64,21 +64,6 @@ namespace SetACL_Studio.ExplorerTreeView.Models
         }
 
         /// <summary>
-        /// A printer has no children in the tree.
-        /// </summary>
-        public override List<ObjectBase> Children
-        {
-            get
-            {
-                if (_children == null)
-                {
-                    _children = new List<ObjectBase>();
-                }
-                return _children;
-            }
-        }
-
-        /// <summary>
         /// The printers installed on the computer (not its connections to other computers'
         /// printers), Printer_Shared for the shared ones.
         /// </summary>

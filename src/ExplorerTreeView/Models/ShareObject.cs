@@ -46,21 +46,6 @@ namespace SetACL_Studio.ExplorerTreeView.Models
         }
 
         /// <summary>
-        /// A share has no children in the tree.
-        /// </summary>
-        public override List<ObjectBase> Children
-        {
-            get
-            {
-                if (_children == null)
-                {
-                    _children = new List<ObjectBase>();
-                }
-                return _children;
-            }
-        }
-
-        /// <summary>
         /// The computer's shares. The special shares (IPC$, ADMIN$, C$ ...) are left out: Windows
         /// keeps their security to itself. A failed enumeration is logged and gives an empty
         /// list.
