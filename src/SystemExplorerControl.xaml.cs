@@ -3,7 +3,7 @@
  * NewComputerNode returns null, and sets a SystemExplorerViewModel as the DataContext. Tree
  * selection changes are copied into the view model. Once the control has loaded, it answers the
  * BringSelectedViewModelItemIntoView message by finding the row of the selected item and scrolling
- * the tree to that row.
+ * the tree to that row. A node whose context menu is off opens no menu at all.
  */
 using System.Collections.Generic;
 using System.Windows;
