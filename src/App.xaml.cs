@@ -168,7 +168,7 @@ namespace SetACL_Studio
                 _isDomainJoined = true;
                 try
                 {
-                    Domain.GetComputerDomain();
+                    Domain.GetComputerDomain().Dispose();
                 }
                 catch (ActiveDirectoryObjectNotFoundException)
                 {
@@ -312,14 +312,15 @@ namespace SetACL_Studio
                 if (modalWindowService != null)
                 {
                     // The resource string takes six arguments in this order: type, message,
-                    // source, stack trace, target site, and the inner exception message, or an
-                    // empty string when there is no inner exception.
+                    // source, stack trace, target site (empty for an exception never thrown), and
+                    // the inner exception message, or an empty string when there is no inner
+                    // exception.
                     string errorMessage = string.Format(Strings.Dialog_ApplicationError_UnhandledException_Message_6var,
                         e.GetType().ToString(),
                         e.Message,
                         e.Source,
                         e.StackTrace,
-                        e.TargetSite.ToString(),
+                        e.TargetSite != null ? e.TargetSite.ToString() : "",
                         e.InnerException != null ? e.InnerException.Message : ""
                     );
 

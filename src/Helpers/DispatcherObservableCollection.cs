@@ -8,8 +8,8 @@ namespace SetACL_Studio.Helpers
     using System.Windows.Threading;
 
     /// <summary>
-    /// Raises change notifications on the UI dispatcher so that WPF bindings can observe changes
-    /// made from worker threads.
+    /// Makes changes and raises their notifications on the UI dispatcher so that WPF bindings can
+    /// observe changes made from worker threads.
     /// </summary>
     public class DispatcherObservableCollection<T> : ObservableCollection<T>
     {
@@ -29,10 +29,50 @@ namespace SetACL_Studio.Helpers
             _dispatcher = Application.Current.Dispatcher;
         }
 
+        /// <summary>
+        /// A worker thread waits until the UI thread has made the change and handled its
+        /// notifications, so the UI never reads the list while it changes.
+        /// </summary>
+        private void ChangeOnDispatcher(Action change)
+        {
+            if (_dispatcher.CheckAccess())
+            {
+                change();
+                return;
+            }
+
+            _dispatcher.Invoke(change);
+        }
+
+        protected override void InsertItem(int index, T item)
+        {
+            ChangeOnDispatcher(() => base.InsertItem(index, item));
+        }
+
+        protected override void RemoveItem(int index)
+        {
+            ChangeOnDispatcher(() => base.RemoveItem(index));
+        }
+
+        protected override void SetItem(int index, T item)
+        {
+            ChangeOnDispatcher(() => base.SetItem(index, item));
+        }
+
+        protected override void MoveItem(int oldIndex, int newIndex)
+        {
+            ChangeOnDispatcher(() => base.MoveItem(oldIndex, newIndex));
+        }
+
+        protected override void ClearItems()
+        {
+            ChangeOnDispatcher(() => base.ClearItems());
+        }
+
         protected override void OnPropertyChanged(PropertyChangedEventArgs e)
         {
-            // Notification is posted asynchronously, so by the time handlers run the collection
-            // may have changed again.
+            // Changes are made on the UI thread, so only a notification raised elsewhere is
+            // posted, asynchronously.
             if (!_dispatcher.CheckAccess())
             {
                 _dispatcher.BeginInvoke(new Action<PropertyChangedEventArgs>(base.OnPropertyChanged), e);

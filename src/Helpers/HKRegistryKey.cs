@@ -113,8 +113,8 @@ namespace SetACL_Studio.Helpers
         }
 
         /// <summary>
-        /// Leaves the handle to enumerate in _key and the Win32 result in _apiError. Returns true
-        /// only when _apiError is 0.
+        /// Leaves the handle to enumerate in _key (zero on failure) and the Win32 result in
+        /// _apiError. Returns true only when _apiError is 0.
         /// </summary>
         private bool OpenKey()
         {
@@ -218,6 +218,8 @@ namespace SetACL_Studio.Helpers
 
             if (_apiError != 0)
             {
+                // A failed open leaves no handle behind, so the next query opens again.
+                _key = UIntPtr.Zero;
                 return false;
             }
             else

@@ -111,8 +111,9 @@ namespace SetACL_Studio.ExplorerTreeView.ViewModels
 
                 // nodesList starts at the roots and moves to a matched node's children. If an
                 // element matches nothing, the next element is searched at the same level.
-                foreach (string pathElement in pathElements)
+                for (int elementIndex = 0; elementIndex < pathElements.Count; elementIndex++)
                 {
+                    string pathElement = pathElements[elementIndex];
                     foreach (ObjectBaseViewModel currentLevelNode in nodesList)
                     {
                         if (currentLevelNode.Name != pathElement) continue;
@@ -141,7 +142,7 @@ namespace SetACL_Studio.ExplorerTreeView.ViewModels
                         }
 
                         // expand node for the next path element
-                        if (pathElements.IndexOf(pathElement) < pathElements.Count - 1)
+                        if (elementIndex < pathElements.Count - 1)
                         {
                             // Only elements before the last one are expanded. For [Local,
                             // FileSystem, C:], Local and FileSystem expand, and C: is only

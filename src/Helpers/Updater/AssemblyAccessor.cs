@@ -80,12 +80,12 @@ namespace SetACL_Studio.Helpers.Updater
                     if (assemblyTitles.Length > 0)
                     {
                         AssemblyTitleAttribute titleAttribute = (AssemblyTitleAttribute)assemblyTitles[0];
-                        // An empty title falls back to the file name of the executing assembly,
-                        // not the one loaded here.
+                        // An empty title falls back to the file name of the assembly loaded
+                        // here.
                         if (titleAttribute.Title != "")
                             return titleAttribute.Title;
                     }
-                    return System.IO.Path.GetFileNameWithoutExtension(Assembly.GetExecutingAssembly().CodeBase);
+                    return System.IO.Path.GetFileNameWithoutExtension(_assembly.CodeBase);
                 }
             }
         }
