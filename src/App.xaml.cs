@@ -255,7 +255,7 @@ namespace SetACL_Studio
                 // exception here reaches ThreadFactoryUnhandledExceptionHandler through the Error
                 // subscription made above.
                 Thread.CurrentThread.Priority = System.Threading.ThreadPriority.BelowNormal;
-                EvneNex.Instance.RegisterApplicationRestart("/restart", EvneNex.RestartRestrictions.None);
+                ApplicationRestart.Instance.RegisterApplicationRestart("/restart", ApplicationRestart.RestartRestrictions.None);
             });
 
             base.OnStartup(e);

@@ -7,9 +7,9 @@ using System.Runtime.InteropServices;
 
 namespace SetACL_Studio.WinAPI
 {
-    public class EvneNex
+    public class ApplicationRestart
     {
-        public static readonly EvneNex Instance = new EvneNex();
+        public static readonly ApplicationRestart Instance = new ApplicationRestart();
 
         /// <summary>
         /// When Windows must not restart the program (dwFlags of RegisterApplicationRestart).
@@ -27,7 +27,7 @@ namespace SetACL_Studio.WinAPI
         [DllImport("kernel32.dll", EntryPoint = "RegisterApplicationRestart", CharSet = CharSet.Unicode)]
         private static extern int NativeRegisterApplicationRestart(string pwzCommandline, RestartRestrictions dwFlags);
 
-        private EvneNex()
+        private ApplicationRestart()
         {
         }
 
