@@ -33,7 +33,7 @@ namespace SetACL_Studio
                 roots.Add(pc);
 
             _viewModel = new SystemExplorerViewModel(Dispatcher, roots);
-            this.DataContext = _viewModel;
+            DataContext = _viewModel;
         }
 
         private void OnSelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
@@ -89,7 +89,7 @@ namespace SetACL_Studio
             TreeViewHelpers.BringIntoView(TreeView, row);
         }
 
-        private void OnTreeViewLoaded(object sender, RoutedEventArgs e)
+        private void OnLoaded(object sender, RoutedEventArgs e)
         {
             // Registered in Loaded rather than in the constructor, so that the handler runs only
             // after the control and its TreeView are part of the visual tree.

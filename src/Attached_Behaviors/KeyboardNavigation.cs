@@ -99,7 +99,7 @@ namespace SetACL_Studio.Attached_Behaviors
 
             // Typing further letters of the selected node's name keeps that node selected.
             if (state.SearchText.Length > 1 && treeView.SelectedItem == startNode
-                && ((ISearchableProperty)startNode).KeyboardNavigationName.StartsWith(state.SearchText, StringComparison.InvariantCultureIgnoreCase))
+                && startNode.KeyboardNavigationName.StartsWith(state.SearchText, StringComparison.InvariantCultureIgnoreCase))
             {
                 return;
             }

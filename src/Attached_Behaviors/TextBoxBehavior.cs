@@ -31,12 +31,12 @@ namespace SetACL_Studio.Attached_Behaviors
       // Removing the handler on false matters because the box stays alive while hidden; a leftover
       // handler would keep grabbing focus.
       if ((bool)e.NewValue)
-        textBox.IsVisibleChanged += new DependencyPropertyChangedEventHandler(SetInitialVisibility);
+        textBox.IsVisibleChanged += OnIsVisibleChanged;
       else
-        textBox.IsVisibleChanged -= new DependencyPropertyChangedEventHandler(SetInitialVisibility);
+        textBox.IsVisibleChanged -= OnIsVisibleChanged;
     }
 
-    static void SetInitialVisibility(object sender, DependencyPropertyChangedEventArgs e)
+    static void OnIsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
     {
       TextBox textBox = sender as TextBox;
       if (textBox == null) return;

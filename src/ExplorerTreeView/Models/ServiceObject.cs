@@ -14,7 +14,7 @@ using SetACL_Studio.Models;
 
 namespace SetACL_Studio.ExplorerTreeView.Models
 {
-    partial class ServiceObject : ObjectBase
+    class ServiceObject : ObjectBase
     {
         private ServiceController _service;
 

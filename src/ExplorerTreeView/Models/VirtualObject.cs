@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace SetACL_Studio.ExplorerTreeView.Models
 {
-    partial class VirtualObject : ObjectBase
+    class VirtualObject : ObjectBase
     {
         /// <summary>
         /// A container without a counterpart in the system: a computer (level 1) or one of the

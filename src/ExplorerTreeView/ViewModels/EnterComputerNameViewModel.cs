@@ -23,13 +23,13 @@ namespace SetACL_Studio.ExplorerTreeView.ViewModels
         public EnterComputerNameViewModel()
         {
             // Retrieve autocomplete cache
-            bool _cacheAlreadyExists;
+            bool cacheAlreadyExists;
             // RetrieveData reports whether stored data existed; when it returns false, the out
             // value is replaced below with an empty collection.
-            _cacheAlreadyExists = SerializableDataContainer.Instance.RetrieveData<ObservableCollection<String>>(SerializationKeys.EnterComputerNameViewModel_autocompleteCache, out _autocompleteCache, true);
+            cacheAlreadyExists = SerializableDataContainer.Instance.RetrieveData<ObservableCollection<String>>(SerializationKeys.EnterComputerNameViewModel_autocompleteCache, out _autocompleteCache, true);
 
             // Create empty autocomplete cache if none exists yet
-            if (!_cacheAlreadyExists)
+            if (!cacheAlreadyExists)
                 this._autocompleteCache = new ObservableCollection<String>();
         }
 

@@ -195,7 +195,7 @@ namespace SetACL_Studio.ExplorerTreeView.ViewModels
                     WPF.NonUIBlockingWaitForEvent(_initializationFinishedEvent, _dispatcher);
                 }
 
-                if (IsContainer == false)
+                if (!IsContainer)
                 {
                     return null;
                 }
@@ -819,11 +819,11 @@ namespace SetACL_Studio.ExplorerTreeView.ViewModels
                 // For the registry, a taken name is not an error: CreateSubkey succeeds and opens
                 // the existing key. So collisions show up as OpenedExistingKey, not as a nonzero
                 // code.
-                if (retval == 0 && regResult == HKRegistryKey.RegResult.OpenedExistingKey)
+                if (retval == (int)WinAPI.NativeConstants.Win32ErrorCodes.ERROR_SUCCESS && regResult == HKRegistryKey.RegResult.OpenedExistingKey)
                 {
                     for (var i = 1; i < 1000; i++)
                     {
-                        if (retval != 0 || regResult != HKRegistryKey.RegResult.OpenedExistingKey)
+                        if (retval != (int)WinAPI.NativeConstants.Win32ErrorCodes.ERROR_SUCCESS || regResult != HKRegistryKey.RegResult.OpenedExistingKey)
                         {
                             break;
                         }
@@ -833,7 +833,7 @@ namespace SetACL_Studio.ExplorerTreeView.ViewModels
                     }
                 }
 
-                if (retval == 0)
+                if (retval == (int)WinAPI.NativeConstants.Win32ErrorCodes.ERROR_SUCCESS)
                 {
                     // Even after 999 tries the last name opened an existing key. Turn that into a
                     // failure so no undo is recorded for a key that was not created.
@@ -852,7 +852,7 @@ namespace SetACL_Studio.ExplorerTreeView.ViewModels
                 throw new InvalidOperationException("CreateSubcontainer: invalid object type: " + _objectBase.ObjectType);
             }
 
-            if (retval == 0)
+            if (retval == (int)WinAPI.NativeConstants.Win32ErrorCodes.ERROR_SUCCESS)
             {
                 var actionParams = new List<string>();
                 actionParams.Add(newObjectPath);

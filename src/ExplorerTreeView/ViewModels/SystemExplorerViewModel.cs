@@ -71,9 +71,8 @@ namespace SetACL_Studio.ExplorerTreeView.ViewModels
             // the restore path passes through that computer.
             if (nodeStored) foreach (var savedNode in savedNodes)
             {
-                var currentNode = savedNode;
-                const bool enablePrivillges = false;
-                var newNode = SystemExplorer.NewComputerNode(currentNode, enablePrivillges);
+                const bool enablePrivileges = false;
+                var newNode = SystemExplorer.NewComputerNode(savedNode, enablePrivileges);
                 if (newNode == null) continue;
                 // Appends to the caller's list, so the list passed in grows by one entry for each
                 // restored computer.
@@ -328,15 +327,15 @@ namespace SetACL_Studio.ExplorerTreeView.ViewModels
         private void AddComputer()
         {
             // Without a modal window service, the command does nothing.
-            var _modalWindowService = GetService<IModalWindowService>();
-            if (_modalWindowService == null)
+            var modalWindowService = GetService<IModalWindowService>();
+            if (modalWindowService == null)
             {
                 return;
             }
 
             var computerNameViewModel = new EnterComputerNameViewModel();
             // The callback acts only when OK was clicked and a non-empty name was entered.
-            _modalWindowService.Show(Strings.Dialog_AddComputer_Title, computerNameViewModel, true, false, param =>
+            modalWindowService.Show(Strings.Dialog_AddComputer_Title, computerNameViewModel, true, false, param =>
             {
                 if (computerNameViewModel.ClickedOK && !String.IsNullOrEmpty(computerNameViewModel.ComputerName))
                 {
@@ -352,12 +351,11 @@ namespace SetACL_Studio.ExplorerTreeView.ViewModels
                             // The saved list is rebuilt from all roots, and roots with an empty
                             // RemoteComputer are left out.
                             var computerNames = new List<string>();
-                            foreach (var item in _topLevelNodes)
+                            foreach (var topLevelNode in _topLevelNodes)
                             {
-                                var topLevelNodes = item as ObjectBaseViewModel;
-                                if (topLevelNodes != null && !String.IsNullOrEmpty(topLevelNodes.RemoteComputer))
+                                if (topLevelNode != null && !String.IsNullOrEmpty(topLevelNode.RemoteComputer))
                                 {
-                                    computerNames.Add(topLevelNodes.RemoteComputer);
+                                    computerNames.Add(topLevelNode.RemoteComputer);
                                 }
                             }
                             SerializableDataContainer.Instance.StoreData(SerializationKeys.SystemExplorerViewModel_topLevelNodes, computerNames);
@@ -383,19 +381,17 @@ namespace SetACL_Studio.ExplorerTreeView.ViewModels
             // The selection may be any node. The root whose RemoteComputer equals the selection's
             // is removed.
             lock (_topLevelNodes)
-                foreach (var item in _topLevelNodes)
+                foreach (var topLevelNode in _topLevelNodes)
                 {
-                    var topLevelNode = item as ObjectBaseViewModel;
                     if (topLevelNode != null && topLevelNode.RemoteComputer == SelectedItem.RemoteComputer)
                     {
                         _topLevelNodes.Remove(topLevelNode);
                         var computerNames = new List<string>();
-                        foreach (var node in _topLevelNodes)
+                        foreach (var remainingNode in _topLevelNodes)
                         {
-                            var topLevelNodes = node as ObjectBaseViewModel;
-                            if (topLevelNodes != null && !String.IsNullOrEmpty(topLevelNodes.RemoteComputer))
+                            if (remainingNode != null && !String.IsNullOrEmpty(remainingNode.RemoteComputer))
                             {
-                                computerNames.Add(topLevelNodes.RemoteComputer);
+                                computerNames.Add(remainingNode.RemoteComputer);
                             }
                         }
                         SerializableDataContainer.Instance.StoreData(SerializationKeys.SystemExplorerViewModel_topLevelNodes, computerNames);
@@ -476,11 +472,11 @@ namespace SetACL_Studio.ExplorerTreeView.ViewModels
         /// <summary>
         /// Case-insensitive, culture-invariant prefix test on the node's KeyboardNavigationName.
         /// </summary>
-        private static bool MatchingNode(ObjectBaseViewModel node, string searchPattern)
+        private static bool NameStartsWith(ObjectBaseViewModel node, string searchPattern)
         {
             if (node == null) return false;
 
-            var name = ((ISearchableProperty) node).KeyboardNavigationName;
+            var name = node.KeyboardNavigationName;
             if (name.StartsWith(searchPattern, StringComparison.InvariantCultureIgnoreCase)) return true;
 
             return false;
@@ -510,13 +506,13 @@ namespace SetACL_Studio.ExplorerTreeView.ViewModels
             if (currentNode == startNode)
             {
                 passedStartNode = true;
-                if (matchingNode == null && MatchingNode(currentNode, searchPattern))
+                if (matchingNode == null && NameStartsWith(currentNode, searchPattern))
                 {
                     matchingNode = currentNode;
                     if (treePositionMatching == 0) treePositionMatching = treePositionCounter;
                 }
             }
-            else if (MatchingNode(currentNode, searchPattern))
+            else if (NameStartsWith(currentNode, searchPattern))
             {
                 // The first match after the start ends the whole search at once, and its row
                 // number is recorded.
@@ -540,8 +536,7 @@ namespace SetACL_Studio.ExplorerTreeView.ViewModels
                 // counted.
                 foreach (var node in currentNode.Children)
                 {
-                    var node1 = (ObjectBaseViewModel)node;
-                    var tmpNode = SearchTreeBranchVertically(node1, startNode, searchPattern,
+                    var tmpNode = SearchTreeBranchVertically((ObjectBaseViewModel)node, startNode, searchPattern,
                         ref foundPastStartNode, ref passedStartNode, ref treePositionMatching, ref treePositionCounter);
                     if (tmpNode != null)
                     {
