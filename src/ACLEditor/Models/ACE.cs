@@ -64,21 +64,21 @@ namespace SetACL_Studio.ACLEditor.Models
                         this.Inheritance = InheritedStates.Inherited;
                         break;
                     case "container_inherit":
-                        this.PropagationFlags = this.PropagationFlags | Propagation.ContainerInherit;
+                        this.PropagationFlags |= Propagation.ContainerInherit;
                         break;
                     case "object_inherit":
-                        this.PropagationFlags = this.PropagationFlags | Propagation.ObjectInherit;
+                        this.PropagationFlags |= Propagation.ObjectInherit;
                         break;
                     case "inherit_only":
-                        this.PropagationFlags = this.PropagationFlags | Propagation.InheritOnly;
+                        this.PropagationFlags |= Propagation.InheritOnly;
                         break;
                     // Both no_propagate_inherit and no_inheritance map to the same NoPropagation
                     // flag. PropagationToString always writes it back as no_inheritance.
                     case "no_propagate_inherit":
-                        this.PropagationFlags = this.PropagationFlags | Propagation.NoPropagation;
+                        this.PropagationFlags |= Propagation.NoPropagation;
                         break;
                     case "no_inheritance":
-                        this.PropagationFlags = this.PropagationFlags | Propagation.NoPropagation;
+                        this.PropagationFlags |= Propagation.NoPropagation;
                         break;
                     // An audit kind can arrive as an inheritance flag. It only stays if the ACE
                     // type that follows is "audit", because allow, deny and the explicit audit

@@ -113,8 +113,7 @@ namespace SetACL_Studio.ACLEditor.Models
     }
 
     /// <summary>
-    /// Member names are lower camel case, likely used as command text, so renaming changes what is
-    /// run.
+    /// The library operations; a failed one is logged by name, with its object.
     /// </summary>
     public enum SetACLRunModes
     {

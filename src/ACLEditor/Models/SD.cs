@@ -9,6 +9,7 @@ using System.IO;
 using System.Linq;
 using SetACL_Studio.Helpers;
 using SetACL_Studio.Models;
+using SetACL_Studio.WinAPI;
 using SetACLCOMLibrary;
 using MessageIds = SetACL_Studio.Resources.Constants.MessageIds;
 using ObjectTypes = SetACL_Studio.ExplorerTreeView.Models.ObjectTypes;
@@ -464,13 +465,13 @@ namespace SetACL_Studio.ACLEditor.Models
             ACLReturnCodes returnCode;
             switch (result)
             {
-                case 0:
+                case (int)NativeConstants.Win32ErrorCodes.ERROR_SUCCESS:
                     return ACLReturnCodes.Success;
-                case 5:         // ERROR_ACCESS_DENIED
+                case (int)NativeConstants.Win32ErrorCodes.ERROR_ACCESS_DENIED:
                 case 1314:      // ERROR_PRIVILEGE_NOT_HELD
                     returnCode = ACLReturnCodes.AccessDenied;
                     break;
-                case 2:         // ERROR_FILE_NOT_FOUND
+                case (int)NativeConstants.Win32ErrorCodes.ERROR_FILE_NOT_FOUND:
                 case 3:         // ERROR_PATH_NOT_FOUND
                 case 53:        // ERROR_BAD_NETPATH
                 case 67:        // ERROR_BAD_NET_NAME

@@ -249,7 +249,7 @@ namespace SetACL_Studio.ACLEditor.ViewModels
             }
         }
 
-        public SetACL_Studio.ACLEditor.Models.Propagation PropagationFlags
+        public Propagation PropagationFlags
         {
             get
             {
@@ -292,7 +292,7 @@ namespace SetACL_Studio.ACLEditor.ViewModels
         /// Get the active permission dictionary like {<see cref="GenericPermissions"/>, <see cref="StandardPermissions"/>, <see cref="SpecialPermissions"/>, <see cref="RegistryRights"/>}
         /// where one value is checked or unchecked.
         /// </summary>
-        public Helpers.ObservableDictionary<string, bool> ActivePermissions
+        public ObservableDictionary<string, bool> ActivePermissions
         {
             get
             {
@@ -371,14 +371,14 @@ namespace SetACL_Studio.ACLEditor.ViewModels
             {
                 return new RelayCommand(p =>
                 {
-                    string selectedADSPath;
-                    string selectedObjectSID;
+                    string trusteeName;
+                    string trusteeSID;
 
                     // The trustee is replaced and a change recorded only when the picker returns
                     // true; cancelling leaves the ACE as it is.
-                    if (ObjectPickerHelper.UserOrGroupPicker(out selectedADSPath, out selectedObjectSID) == true)
+                    if (ObjectPickerHelper.UserOrGroupPicker(out trusteeName, out trusteeSID))
                     {
-                        SetTrustee(new Trustee(selectedADSPath, selectedObjectSID));
+                        SetTrustee(new Trustee(trusteeName, trusteeSID));
 
                         AddChangedACE();
                     }
@@ -413,22 +413,22 @@ namespace SetACL_Studio.ACLEditor.ViewModels
 
     public class ACEViewModelShares : ACEViewModel
     {
-        public ACEViewModelShares(ACLEditorViewModel aclVM, Dispatcher dispatcher, ACE ace, LevelOfDetail displayMode)
-            : base(aclVM, dispatcher, ace, displayMode)
+        public ACEViewModelShares(ACLEditorViewModel aclVM, Dispatcher dispatcher, ACE ace, LevelOfDetail levelOfDetail)
+            : base(aclVM, dispatcher, ace, levelOfDetail)
         { }
     }
 
     public class ACEViewModelRegistryDetailed : ACEViewModel
     {
-        public ACEViewModelRegistryDetailed(ACLEditorViewModel aclVM, Dispatcher dispatcher, ACE ace, LevelOfDetail displayMode)
-            : base(aclVM, dispatcher, ace, displayMode)
+        public ACEViewModelRegistryDetailed(ACLEditorViewModel aclVM, Dispatcher dispatcher, ACE ace, LevelOfDetail levelOfDetail)
+            : base(aclVM, dispatcher, ace, levelOfDetail)
         { }
     }
 
     public class ACEViewModelPrinters : ACEViewModel
     {
-        public ACEViewModelPrinters(ACLEditorViewModel aclVM, Dispatcher dispatcher, ACE ace, LevelOfDetail displayMode)
-            : base(aclVM, dispatcher, ace, displayMode)
+        public ACEViewModelPrinters(ACLEditorViewModel aclVM, Dispatcher dispatcher, ACE ace, LevelOfDetail levelOfDetail)
+            : base(aclVM, dispatcher, ace, levelOfDetail)
         { }
     }
 }

@@ -10,8 +10,8 @@ namespace SetACL_Studio.ACLEditor.ViewModels
     /// </summary>
     public class ACEViewModelFileSystem : ACEViewModel
     {
-        public ACEViewModelFileSystem(ACLEditorViewModel aclVM, Dispatcher dispatcher, ACE ace, LevelOfDetail displayMode)
-            : base(aclVM, dispatcher, ace, displayMode)
+        public ACEViewModelFileSystem(ACLEditorViewModel aclVM, Dispatcher dispatcher, ACE ace, LevelOfDetail levelOfDetail)
+            : base(aclVM, dispatcher, ace, levelOfDetail)
         {
         }
     }

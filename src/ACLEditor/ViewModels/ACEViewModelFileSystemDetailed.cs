@@ -16,8 +16,8 @@ namespace SetACL_Studio.ACLEditor.ViewModels
     public class ACEViewModelFileSystemDetailed : ACEViewModel
     {
         #region Construction --------------------
-        public ACEViewModelFileSystemDetailed(ACLEditorViewModel aclVM, Dispatcher dispatcher, ACE ace, LevelOfDetail displayMode)
-            : base(aclVM, dispatcher, ace, displayMode)
+        public ACEViewModelFileSystemDetailed(ACLEditorViewModel aclVM, Dispatcher dispatcher, ACE ace, LevelOfDetail levelOfDetail)
+            : base(aclVM, dispatcher, ace, levelOfDetail)
         {
         }
         #endregion Construction

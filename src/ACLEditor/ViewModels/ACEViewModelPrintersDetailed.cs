@@ -9,8 +9,8 @@ namespace SetACL_Studio.ACLEditor.ViewModels
   public class ACEViewModelPrintersDetailed : ACEViewModel
   {
     #region Constructor
-    public ACEViewModelPrintersDetailed(ACLEditorViewModel aclVM, Dispatcher dispatcher, ACE ace, LevelOfDetail displayMode) 
-      : base(aclVM, dispatcher, ace, displayMode)
+    public ACEViewModelPrintersDetailed(ACLEditorViewModel aclVM, Dispatcher dispatcher, ACE ace, LevelOfDetail levelOfDetail) 
+      : base(aclVM, dispatcher, ace, levelOfDetail)
     {
     }
     #endregion

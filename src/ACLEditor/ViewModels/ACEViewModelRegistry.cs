@@ -11,8 +11,8 @@ namespace SetACL_Studio.ACLEditor.ViewModels
     public class ACEViewModelRegistry : ACEViewModel
     {
         // constructor
-        public ACEViewModelRegistry(ACLEditorViewModel aclVM, Dispatcher dispatcher, ACE ace, LevelOfDetail displayMode)
-            : base(aclVM, dispatcher, ace, displayMode)
+        public ACEViewModelRegistry(ACLEditorViewModel aclVM, Dispatcher dispatcher, ACE ace, LevelOfDetail levelOfDetail)
+            : base(aclVM, dispatcher, ace, levelOfDetail)
         {
 
         }

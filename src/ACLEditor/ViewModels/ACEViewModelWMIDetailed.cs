@@ -11,8 +11,8 @@ namespace SetACL_Studio.ACLEditor.ViewModels
     public class ACEViewModelWMIDetailed : ACEViewModel
     {
         // constructor
-        public ACEViewModelWMIDetailed(ACLEditorViewModel aclVM, Dispatcher dispatcher, ACE ace, LevelOfDetail displayMode)
-            : base(aclVM, dispatcher, ace, displayMode)
+        public ACEViewModelWMIDetailed(ACLEditorViewModel aclVM, Dispatcher dispatcher, ACE ace, LevelOfDetail levelOfDetail)
+            : base(aclVM, dispatcher, ace, levelOfDetail)
         {
 
         }

@@ -187,7 +187,7 @@ namespace SetACL_Studio.ACLEditor.ViewModels
                 //Display the ACEs according to the new level of detail
                 _sd.DisplayACLsfromRawACLs();
                 
-                //"DisplayACLs()" does not retain Protection state, but retains it in the backup
+                //"DisplayACLsfromRawACLs()" does not retain Protection state, but retains it in the backup
                 //So we need to copy the Original value to the new ACL's
                 _sd.GetACL(ACLType.DACL).IsProtected = _sd.GetACL(ACLType.DACL).OriginalProtectionState;
                 _sd.GetACL(ACLType.SACL).IsProtected = _sd.GetACL(ACLType.SACL).OriginalProtectionState;
@@ -480,11 +480,9 @@ namespace SetACL_Studio.ACLEditor.ViewModels
                 return new RelayCommand(
                     param =>
                         {
-                            string sid;
                             string name;
-                            // Arguments go to Trustee in sid, name order although its constructor
-                            // takes name, sid.
-                            bool success = ADObjectPicker.ObjectPickerHelper.UserOrGroupPicker(out sid, out name);
+                            string sid;
+                            bool success = ADObjectPicker.ObjectPickerHelper.UserOrGroupPicker(out name, out sid);
                             if (!success)
                             {
                                 //User cancel
@@ -493,7 +491,7 @@ namespace SetACL_Studio.ACLEditor.ViewModels
                             
                             // The return value is ignored, so picking the current owner still
                             // marks the owner as changed.
-                            OwnerSetInternal(new Trustee(sid, name));
+                            OwnerSetInternal(new Trustee(name, sid));
                             AddChangedSDComponent(SDComponents.Owner);
                         },
                     param => SDChangeable);
@@ -600,9 +598,9 @@ namespace SetACL_Studio.ACLEditor.ViewModels
                                 throw new ArgumentOutOfRangeException("SwitchPermissionsAuditingCommand: " + _aclTypeDisplayed);
                         }
                         
-                        this.OnPropertyChanged("ACLEditorVM");
-                        this.OnPropertyChanged("HeadingPermissionsAuditing");
-                        this.OnPropertyChanged("HeadingPermissionsAuditingSwitch");
+                        OnPropertyChanged("ACLEditorVM");
+                        OnPropertyChanged("HeadingPermissionsAuditing");
+                        OnPropertyChanged("HeadingPermissionsAuditingSwitch");
                         
                         ACLEditorViewModel currentVM = GetACLVM(_aclTypeDisplayed);
                         const bool enforceReset = false;
@@ -849,8 +847,7 @@ namespace SetACL_Studio.ACLEditor.ViewModels
             }
         }
 
-        private
-        ACLEditorViewModel GetACLVM(ACLType aclType)
+        private ACLEditorViewModel GetACLVM(ACLType aclType)
         {
             switch (aclType)
             {

@@ -14,10 +14,7 @@ namespace SetACL_Studio.ACLEditor.Views
     {
         #region Constructor
 
-        #region Inferred
-
         public SDEditorControl() {InitializeComponent();}
-        #endregion
 
         #endregion
 

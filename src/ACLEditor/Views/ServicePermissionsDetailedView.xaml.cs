@@ -13,10 +13,7 @@ namespace SetACL_Studio.ACLEditor.Views
     {
         #region Constructor
 
-        #region Inferred
-
         public ServicePermissionsDetailedView() { InitializeComponent(); }
-        #endregion
 
         #endregion
     }
