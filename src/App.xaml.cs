@@ -137,7 +137,7 @@ namespace SetACL_Studio
             {
                 // The first read asks UserAccounts.IsCurrentUserAdmin; every later read returns
                 // the cached result.
-                if (_isUserAdminDetermined == true) return _isUserAdmin;
+                if (_isUserAdminDetermined) return _isUserAdmin;
                 _isUserAdmin = UserAccounts.IsCurrentUserAdmin();
                 _isUserAdminDetermined = true;
                 return _isUserAdmin;
@@ -160,7 +160,7 @@ namespace SetACL_Studio
             // or an 'AuthenticationException'.
             get
             {
-                if (_isDomainJoinedDetermined == true) return _isDomainJoined;
+                if (_isDomainJoinedDetermined) return _isDomainJoined;
 
                 // Starts as joined and switches to false only for the two caught exception types;
                 // any other exception leaves _isDomainJoinedDetermined false, so the next read
@@ -254,7 +254,7 @@ namespace SetACL_Studio
                 // Runs on a ThreadFactory thread at below-normal priority, off the UI thread; an
                 // exception here reaches ThreadFactoryUnhandledExceptionHandler through the Error
                 // subscription made above.
-                Thread.CurrentThread.Priority = System.Threading.ThreadPriority.BelowNormal;
+                Thread.CurrentThread.Priority = ThreadPriority.BelowNormal;
                 ApplicationRestart.Instance.RegisterApplicationRestart("/restart", ApplicationRestart.RestartRestrictions.None);
             });
 

@@ -71,7 +71,7 @@ namespace SetACL_Studio
             // restore window position
             WINDOWPLACEMENT placement;
             bool retrievable = SerializableDataContainer.Instance.RetrieveData<WINDOWPLACEMENT>(SerializationKeys.MainWindow_position_2, out placement, true);
-            if (retrievable == true)
+            if (retrievable)
             {
                 // A saved placement wins; 1000 by 720 is used only when nothing could be read.
                 WindowPlacement.SetPlacement(this, placement);
@@ -83,24 +83,24 @@ namespace SetACL_Studio
             }
 
             // AppLogHeight to min 3 items
-            GridViewHeaderRowPresenter header = SetACL_Studio.Helpers.VisualTreeSearcher.FindVisualChild<GridViewHeaderRowPresenter>(AppLog);
+            GridViewHeaderRowPresenter header = VisualTreeSearcher.FindVisualChild<GridViewHeaderRowPresenter>(AppLog);
             if (header != null)
             {
                 // The minimum log height is three times the header row height; with a 25 pixel
                 // header that gives 75 pixels. With no header found, nothing is set.
-                ListViewParent.MinHeight = (header.ActualHeight) * 3;
+                ListViewParent.MinHeight = header.ActualHeight * 3;
                 RowAppLog.MinHeight = ListViewParent.MinHeight;
                 RowAppLog.Height = new GridLength(ListViewParent.MinHeight);
             }
 
-            // restore AppLog window position
-            double logHeight;
-            retrievable = SerializableDataContainer.Instance.RetrieveData<double>(SerializationKeys.MainWindow_AppLogHeight, out logHeight, true);
-            if (retrievable == true)
+            // restore AppLog row height
+            double savedLength;
+            retrievable = SerializableDataContainer.Instance.RetrieveData<double>(SerializationKeys.MainWindow_AppLogHeight, out savedLength, true);
+            if (retrievable)
             {
                 // The saved height replaces that minimum-based default but is not checked against
                 // it.
-                RowAppLog.Height = new GridLength(logHeight);
+                RowAppLog.Height = new GridLength(savedLength);
             }
 
             RowSystemExplorer.MinHeight = 200;
@@ -115,75 +115,75 @@ namespace SetACL_Studio
             GridView gridViewAppLog = AppLog.View as GridView;
             if (gridViewAppLog != null)
             {
-                retrievable = SerializableDataContainer.Instance.RetrieveData<double>(SerializationKeys.MainWindow_AppLog_Column0Width, out logHeight, true);
+                retrievable = SerializableDataContainer.Instance.RetrieveData<double>(SerializationKeys.MainWindow_AppLog_Column0Width, out savedLength, true);
                 // Only positive saved widths are used, so a missing or zero value keeps the
                 // column's own width.
-                if( retrievable == true && logHeight > 0)
+                if( retrievable && savedLength > 0)
                 {
-                    gridViewAppLog.Columns[0].Width = logHeight;
+                    gridViewAppLog.Columns[0].Width = savedLength;
                 }
 
-                retrievable = SerializableDataContainer.Instance.RetrieveData<double>(SerializationKeys.MainWindow_AppLog_Column1Width, out logHeight, true);
-                if( retrievable == true && logHeight > 0)
+                retrievable = SerializableDataContainer.Instance.RetrieveData<double>(SerializationKeys.MainWindow_AppLog_Column1Width, out savedLength, true);
+                if( retrievable && savedLength > 0)
                 {
-                    gridViewAppLog.Columns[1].Width = logHeight;
+                    gridViewAppLog.Columns[1].Width = savedLength;
                 }
 
-                retrievable = SerializableDataContainer.Instance.RetrieveData<double>(SerializationKeys.MainWindow_AppLog_Column2Width, out logHeight, true);
-                if( retrievable == true && logHeight > 0)
+                retrievable = SerializableDataContainer.Instance.RetrieveData<double>(SerializationKeys.MainWindow_AppLog_Column2Width, out savedLength, true);
+                if( retrievable && savedLength > 0)
                 {
-                    gridViewAppLog.Columns[2].Width = logHeight;
+                    gridViewAppLog.Columns[2].Width = savedLength;
                 }
 
-                retrievable = SerializableDataContainer.Instance.RetrieveData<double>(SerializationKeys.MainWindow_AppLog_Column3Width, out logHeight, true);
-                if( retrievable == true && logHeight > 0)
+                retrievable = SerializableDataContainer.Instance.RetrieveData<double>(SerializationKeys.MainWindow_AppLog_Column3Width, out savedLength, true);
+                if( retrievable && savedLength > 0)
                 {
-                    gridViewAppLog.Columns[3].Width = logHeight;
+                    gridViewAppLog.Columns[3].Width = savedLength;
                 }
             }
 
             // calculate acleditor item column widths (hack needed, because "StarWidth" is not allowed)
-            gridViewAppLog = SDEditor.ACLEditor.ACLEditorListView.View as GridView;
-            if (gridViewAppLog != null)
+            GridView gridViewACEs = SDEditor.ACLEditor.ACLEditorListView.View as GridView;
+            if (gridViewACEs != null)
             {
-                retrievable = SerializableDataContainer.Instance.RetrieveData<double>(SerializationKeys.ACLEditor_ACEs_Column0Width, out logHeight, true);
-                if (retrievable == true && logHeight > 0)
+                retrievable = SerializableDataContainer.Instance.RetrieveData<double>(SerializationKeys.ACLEditor_ACEs_Column0Width, out savedLength, true);
+                if (retrievable && savedLength > 0)
                 {
-                    gridViewAppLog.Columns[0].Width = logHeight;
+                    gridViewACEs.Columns[0].Width = savedLength;
                 }
 
-                retrievable = SerializableDataContainer.Instance.RetrieveData<double>(SerializationKeys.ACLEditor_ACEs_Column1Width, out logHeight, true);
-                if (retrievable == true && logHeight > 0)
+                retrievable = SerializableDataContainer.Instance.RetrieveData<double>(SerializationKeys.ACLEditor_ACEs_Column1Width, out savedLength, true);
+                if (retrievable && savedLength > 0)
                 {
-                    gridViewAppLog.Columns[1].Width = logHeight;
+                    gridViewACEs.Columns[1].Width = savedLength;
                 }
 
-                retrievable = SerializableDataContainer.Instance.RetrieveData<double>(SerializationKeys.ACLEditor_ACEs_Column2Width, out logHeight, true);
-                if (retrievable == true && logHeight > 0)
+                retrievable = SerializableDataContainer.Instance.RetrieveData<double>(SerializationKeys.ACLEditor_ACEs_Column2Width, out savedLength, true);
+                if (retrievable && savedLength > 0)
                 {
-                    gridViewAppLog.Columns[2].Width = logHeight;
+                    gridViewACEs.Columns[2].Width = savedLength;
                 }
 
-                retrievable = SerializableDataContainer.Instance.RetrieveData<double>(SerializationKeys.ACLEditor_ACEs_Column3Width, out logHeight, true);
-                if (retrievable == true && logHeight > 0)
+                retrievable = SerializableDataContainer.Instance.RetrieveData<double>(SerializationKeys.ACLEditor_ACEs_Column3Width, out savedLength, true);
+                if (retrievable && savedLength > 0)
                 {
-                    gridViewAppLog.Columns[3].Width = logHeight;
+                    gridViewACEs.Columns[3].Width = savedLength;
                 }
 
-                retrievable = SerializableDataContainer.Instance.RetrieveData<double>(SerializationKeys.ACLEditor_ACEs_Column4Width, out logHeight, true);
-                if (retrievable == true && logHeight > 0)
+                retrievable = SerializableDataContainer.Instance.RetrieveData<double>(SerializationKeys.ACLEditor_ACEs_Column4Width, out savedLength, true);
+                if (retrievable && savedLength > 0)
                 {
-                    gridViewAppLog.Columns[4].Width = logHeight;
+                    gridViewACEs.Columns[4].Width = savedLength;
                 }
             }
 
             // restore SystemExplorer width
-            retrievable = SerializableDataContainer.Instance.RetrieveData<double>(SerializationKeys.MainWindow_SystemExplorerWidth, out logHeight, true);
-            if (retrievable == true)
+            retrievable = SerializableDataContainer.Instance.RetrieveData<double>(SerializationKeys.MainWindow_SystemExplorerWidth, out savedLength, true);
+            if (retrievable)
             {
                 // The saved explorer width is applied with no lower bound check, unlike the column
                 // widths above.
-                ColumnSystemExplorer.Width = new GridLength(logHeight);
+                ColumnSystemExplorer.Width = new GridLength(savedLength);
             }
         }
 

@@ -19,8 +19,7 @@ namespace SetACL_Studio.Converters
             }
 
             // XNOR: checked exactly when the bound value equals this button's value.
-            var ret = !((bool)value ^ thisRadioButtonValue);
-            return ret;
+            return !((bool)value ^ thisRadioButtonValue);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
@@ -28,8 +27,7 @@ namespace SetACL_Studio.Converters
             var thisRadioButtonValue = bool.Parse(parameter.ToString());
             // Unchecking a button also writes back, for example unchecking the "True" button
             // writes false.
-            var ret = !((bool)value ^ thisRadioButtonValue);
-            return ret;
+            return !((bool)value ^ thisRadioButtonValue);
         }
     }
 }

@@ -70,7 +70,6 @@ namespace SetACL_Studio.Decorators
 
             // Paint the bottom right chrome corner
             Rect bottomRightRect = new Rect(this.ActualWidth, this.ActualHeight, marginSize, marginSize);
-            // Bottom-right corner in the same example: (100,50) to (104,54).
             drawingContext.DrawRectangle(_bottomRightBrush, null, bottomRightRect);		
 
             // Paint the bottom chrome

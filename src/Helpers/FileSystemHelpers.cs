@@ -32,7 +32,7 @@ namespace SetACL_Studio.Helpers
             // doesn't end with backslash, e.g. "C:\Programme"
             if (lastElementStartPos < path.Length - 1)
             {
-                // strip last path element
+                // return last path element
                 return path.Substring(lastElementStartPos + 1);
             }
 

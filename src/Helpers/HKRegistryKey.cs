@@ -118,14 +118,14 @@ namespace SetACL_Studio.Helpers
         /// </summary>
         private bool OpenKey()
         {
-            nuint remoteComputer = UIntPtr.Zero;
+            nuint remoteRootKey = UIntPtr.Zero;
             _key = _hive;
 
             if (!string.IsNullOrEmpty(_remoteComputer))
             {
                 // The connection handle is kept only to open the subkey and is closed in the
                 // finally block below, so _key never holds it after this method.
-                _apiError = RegConnectRegistry(_remoteComputer, _hive, out remoteComputer);
+                _apiError = RegConnectRegistry(_remoteComputer, _hive, out remoteRootKey);
                 if (_apiError != 0)
                 {
                     // Error 53 gets its own log entry without an error text; any other code is
@@ -143,7 +143,7 @@ namespace SetACL_Studio.Helpers
                     _key = UIntPtr.Zero;
                     return false;
                 }
-                _key = remoteComputer;
+                _key = remoteRootKey;
             }
 
             nuint hkResult = UIntPtr.Zero;
@@ -155,13 +155,13 @@ namespace SetACL_Studio.Helpers
 
                 // Access denied still goes on, because the backup-restore open below may succeed
                 // where a plain read open fails.
-                if (((hkResult != UIntPtr.Zero) && (_apiError == 0)) || (_apiError == 5)) // ERROR_ACCESS_DENIED
+                if (((hkResult != UIntPtr.Zero) && (_apiError == 0)) || (_apiError == (int)WinAPI.NativeConstants.Win32ErrorCodes.ERROR_ACCESS_DENIED))
                 {
                     RegResult lpdwDisposition;
 
                     // RegCreateKeyEx also creates the key when it does not exist, so the
                     // disposition must be checked before the handle is used.
-                    int err = RegCreateKeyEx(_key, _subPath, 0, null, RegOption.BackupRestore, HKRegistryKey.RegSAM.Read, null, out lpKey, out lpdwDisposition);
+                    int err = RegCreateKeyEx(_key, _subPath, 0, null, RegOption.BackupRestore, RegSAM.Read, null, out lpKey, out lpdwDisposition);
 
                     // A newly created key means the path was missing. It is logged and both
                     // handles are released, so a false return never leaves a handle open.
@@ -209,10 +209,10 @@ namespace SetACL_Studio.Helpers
             }
             finally
             {
-                if (remoteComputer != UIntPtr.Zero)
+                if (remoteRootKey != UIntPtr.Zero)
                 {
-                    RegCloseKey(remoteComputer);
-                    remoteComputer = UIntPtr.Zero;
+                    RegCloseKey(remoteRootKey);
+                    remoteRootKey = UIntPtr.Zero;
                 }
             }
 

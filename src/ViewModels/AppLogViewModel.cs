@@ -31,7 +31,7 @@ namespace SetACL_Studio.ViewModels
         /// <summary>
         /// Comparer helper class that sorts the collection by timestamp, newest first.
         /// </summary>
-        private class SortAscendingHelper : System.Collections.IComparer
+        private class SortNewestFirstHelper : System.Collections.IComparer
         {
             int System.Collections.IComparer.Compare(object x, object y)
             {
@@ -50,7 +50,7 @@ namespace SetACL_Studio.ViewModels
         /// <summary>
         /// Instance of the comparer we will use for sorting.
         /// </summary>
-        private static readonly SortAscendingHelper sorter = new SortAscendingHelper();
+        private static readonly SortNewestFirstHelper sorter = new SortNewestFirstHelper();
 
         public AppLogViewModel() : base()
         {

@@ -39,7 +39,7 @@ namespace SetACL_Studio.ViewModels
             { 
                 // The new version fills the first placeholder of the format string and the current
                 // version fills the second.
-                return (String.Format(Strings.Dialog_InstallUpdate_Message2_2var, this._newVersion, this._currentVersion )); 
+                return String.Format(Strings.Dialog_InstallUpdate_Message2_2var, this._newVersion, this._currentVersion); 
             }
         }
      

@@ -57,7 +57,7 @@ namespace SetACL_Studio.Tests
         }
 
         /// <summary>
-        /// J7: the rename records StripLastPathElement(FullPath) + "\" + new name; after the path
+        /// The rename records StripLastPathElement(FullPath) + "\" + new name; after the path
         /// has changed the way RenameSubtree changes it, the undo handler must find the object by
         /// Path (files) or FullPath (registry keys), and the new name shows.
         /// </summary>
@@ -107,7 +107,7 @@ namespace SetACL_Studio.Tests
         }
 
         /// <summary>
-        /// J4, J5: the local computer's node carries the name the saved selection starts with,
+        /// The local computer's node carries the name the saved selection starts with,
         /// and no computer name, so it is neither saved nor removable. (Its children are not
         /// read here: VirtualObject.Children names App.)
         /// </summary>

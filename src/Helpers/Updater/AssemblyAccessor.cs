@@ -33,13 +33,13 @@ namespace SetACL_Studio.Helpers.Updater
                 return;
             }
 
-            string assemblyPath = System.IO.Path.GetFullPath(assemblyName);
+            string assemblyPath = Path.GetFullPath(assemblyName);
 
             // A missing file throws before any load attempt, so only BadImageFormatException is
             // handled below.
-            if (System.IO.File.Exists(assemblyPath) == false)
+            if (!File.Exists(assemblyPath))
             {
-                throw new System.IO.FileNotFoundException();
+                throw new FileNotFoundException();
             }
 
             try
@@ -50,7 +50,7 @@ namespace SetACL_Studio.Helpers.Updater
             {
                 // A file that cannot be loaded is deleted only when the caller allows it; either
                 // way a warning is logged and the object remains usable.
-                if (deleteBrokenAssemblies == true)
+                if (deleteBrokenAssemblies)
                 {
                     File.Delete(assemblyPath);
                     App.Messenger.NotifyColleagues(MessageIds.LogMessage, new LogItem(LogSeverities.Warning, EventIDs.InternalError_1var, "Deleted corrupt assembly '" + assemblyPath + "'"));
@@ -85,7 +85,7 @@ namespace SetACL_Studio.Helpers.Updater
                         if (titleAttribute.Title != "")
                             return titleAttribute.Title;
                     }
-                    return System.IO.Path.GetFileNameWithoutExtension(_assembly.CodeBase);
+                    return Path.GetFileNameWithoutExtension(_assembly.CodeBase);
                 }
             }
         }
