@@ -85,6 +85,6 @@ namespace SetACL_Studio.ADObjectPicker
         int Initialize(ref DSOP_INIT_INFO pInitInfo);
 
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int InvokeDialog(IntPtr HWND, out IDataObject lpDataObject);
+        int InvokeDialog(IntPtr hwndParent, out IDataObject lpDataObject);
     }
 }

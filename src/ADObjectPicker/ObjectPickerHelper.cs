@@ -27,7 +27,7 @@ namespace SetACL_Studio.ADObjectPicker
 
                     // A machine that is not domain-joined would have no joined domain to start
                     // from, so it opens on the local workgroup instead.
-                    if (App.IsComputerDomainJoined == false) // #151: we cannot not match empty domain, so instead of Locations.DefaultForStartLocation we match no domain (i.e. workgroup)
+                    if (!App.IsComputerDomainJoined) // #151: we cannot not match empty domain, so instead of Locations.DefaultForStartLocation we match no domain (i.e. workgroup)
                     {
                         dialog.DefaultLocations = Locations.Workgroup;
                     }
@@ -36,9 +36,7 @@ namespace SetACL_Studio.ADObjectPicker
                         dialog.DefaultLocations = Locations.JoinedDomain;
                     }
                    
-                    DialogResult result = dialog.ShowDialog();
-
-                    if (result != DialogResult.OK)
+                    if (dialog.ShowDialog() != DialogResult.OK)
                     {
                         return false;
                     }

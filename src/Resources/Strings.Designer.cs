@@ -78,7 +78,7 @@ namespace SetACL_Studio.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to This folder, subfolders and files.
+        ///   Looks up a localized string similar to This folder and files.
         /// </summary>
         public static string ACE_AppliesTo_File_ThisFolderAndFiles {
             get {

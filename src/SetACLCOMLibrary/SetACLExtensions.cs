@@ -45,7 +45,7 @@ namespace SetACLCOMLibrary
         INHPARNOCHANGE = 0x0,
 
         /// <summary>
-        /// Guarantee that the ACE gets the inherited flag (however only if the parent object is receiving inherited ACEs in general). If the ACE already exists but does not have the inherited flag set, the flag gets cleared.
+        /// Guarantee that the ACE gets the inherited flag (however only if the parent object is receiving inherited ACEs in general). If the ACE already exists but does not have the inherited flag set, the flag gets set.
         /// </summary>
         INHPARYES = 0x1,
 
@@ -102,7 +102,7 @@ namespace SetACLCOMLibrary
     }
 
     /// <summary>
-    /// Mirrors the SetACL enum type 'ListNAMES'. This enum controls the names
+    /// Mirrors the SetACL enum type 'LISTNAMES'. This enum controls the names
     /// that are listed for access control entries (ACE) when the 'list' or 
     /// 'check' commands are used.
     /// </summary>
